@@ -63,6 +63,8 @@ namespace Talnelio.Common.EcmHCPExporter
                     fv += (filterValueProcessesValues.GetValue(0)).ToString();
                     break;
 
+                case PropertyType.Text:
+                case PropertyType.User:
                 case PropertyType.String:
                 case PropertyType.Decimal:
                 case PropertyType.Boolean:

@@ -512,10 +512,8 @@ namespace Talnelio.Common.EcmHCPExporter
                     if (_psi.PausedSignaled)
                         WaitOne();
 
-                    // The first entry whose version check succeeds sets CheckServerVersion to
-                    // false, and on every later entry this branch then forces ExportVersions off.
-                    // Versions are therefore exported for at most one document per run of this
-                    // check, and the option stays off for all later folders.
+                    // CheckServerVersion is false only once Request has found versioning disabled;
+                    // this branch then keeps ExportVersions off for every later entry and folder.
                     if (HCPRestAPI.CheckServerVersion == false)
                     {
                         Log.WriteLine(LogLevel.Info, LogName, "Versioning is disabled on this namespace so export version option is set to false.");
@@ -532,7 +530,6 @@ namespace Talnelio.Common.EcmHCPExporter
                             Log.WriteLine(LogLevel.Info, LogName, errmsg);
                             _customOptions.ExportVersions = false;
                         }
-                        HCPRestAPI.CheckServerVersion = false;
                     }
                     if (_customOptions.ExportVersions)
                     {

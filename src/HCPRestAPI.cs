@@ -39,7 +39,7 @@ namespace Talnelio.Common.EcmHCPExporter
                 RestRequest request = new RestRequest(requestUlr, Method.GET);
                 // The redirect=false parameter is added to every GET, including downloads and
                 // listings.
-                Parameter redirect = new Parameter() { Name = "redirect", Value = "false" };
+                Parameter redirect = new Parameter("redirect", "false", ParameterType.Cookie);
                 request.Parameters.Add(redirect);
 
                 request.AddHeader("Authorization", _AuthorizationToken);
