@@ -19,18 +19,17 @@ namespace HcpServer
     {
         readonly HttpListener _listener = new HttpListener();
         readonly string _root, _user, _authorization;
+        readonly bool _versioning;
 
+        /// <summary>Without versioning, every request with a version parameter is refused as such a namespace does.</summary>
         public HcpNamespaceServer(string root, int port, string user, string password, bool versioning)
         {
             _root = Path.GetFullPath(root);
             _user = user;
-            Versioning = versioning;
+            _versioning = versioning;
             _authorization = "HCP " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user)) + ":" + Hex(MD5.Create().ComputeHash(Encoding.ASCII.GetBytes(password)));
             _listener.Prefixes.Add("http://localhost:" + port + "/");
         }
-
-        /// <summary>Off: every request with a version parameter is refused, as by a namespace without versioning.</summary>
-        public bool Versioning { get; set; }
 
         public void Start()
         {
@@ -63,10 +62,11 @@ namespace HcpServer
             HttpListenerResponse response = context.Response;
             try
             {
+                // The user part must match exactly, the MD5 hex in either case.
                 string header = context.Request.Headers["Authorization"] ?? "";
-                int colon = header.LastIndexOf(':');
-                if (colon < 0 || header.Substring(0, colon) != _authorization.Substring(0, _authorization.LastIndexOf(':'))
-                    || !string.Equals(header.Substring(colon), _authorization.Substring(_authorization.LastIndexOf(':')), StringComparison.OrdinalIgnoreCase))
+                int colon = _authorization.LastIndexOf(':') + 1;
+                if (header.Length != _authorization.Length || !header.StartsWith(_authorization.Substring(0, colon), StringComparison.Ordinal)
+                    || !string.Equals(header.Substring(colon), _authorization.Substring(colon), StringComparison.OrdinalIgnoreCase))
                     Send(response, 403, "text/plain", Encoding.UTF8.GetBytes("Forbidden"));
                 else if (context.Request.HttpMethod == "POST" && context.Request.Url.AbsolutePath == "/query")
                     Send(response, 200, "application/json", Encoding.UTF8.GetBytes(Query(new StreamReader(context.Request.InputStream).ReadToEnd())));
@@ -88,9 +88,9 @@ namespace HcpServer
             string version = request.QueryString["version"], type = request.QueryString["type"];
             if (full == null || relative.Split('/').Any(part => part.StartsWith(".")) || !(Directory.Exists(full) || File.Exists(full)))
             {
-                Send(response, 404, "text/plain", Encoding.UTF8.GetBytes("Not Found"));
+                NotFound(response);
             }
-            else if (version != null && !Versioning)
+            else if (version != null && !_versioning)
             {
                 response.Headers["X-HCP-ErrorMessage"] = "Unacceptable parameter: version";
                 Send(response, 400, "text/plain", new byte[0]);
@@ -111,7 +111,7 @@ namespace HcpServer
                 if (File.Exists(file))
                     Send(response, 200, "application/xml", File.ReadAllBytes(file));
                 else
-                    Send(response, 404, "text/plain", Encoding.UTF8.GetBytes("Not Found"));
+                    NotFound(response);
             }
             else if (version == "list")
             {
@@ -121,7 +121,7 @@ namespace HcpServer
             {
                 ObjectVersion found = Versions(new FileInfo(full)).LastOrDefault(v => version == null || v.Id == version);
                 if (found == null)
-                    Send(response, 404, "text/plain", Encoding.UTF8.GetBytes("Not Found"));
+                    NotFound(response);
                 else
                     Send(response, 200, "application/octet-stream", File.ReadAllBytes(found.Content.FullName));
             }
@@ -314,6 +314,11 @@ namespace HcpServer
         static string Hex(byte[] bytes)
         {
             return string.Concat(bytes.Select(b => b.ToString("X2")));
+        }
+
+        static void NotFound(HttpListenerResponse response)
+        {
+            Send(response, 404, "text/plain", Encoding.UTF8.GetBytes("Not Found"));
         }
 
         static void SendXml(HttpListenerResponse response, XElement xml)
