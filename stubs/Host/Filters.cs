@@ -113,19 +113,17 @@ namespace Talnelio.Common.EcmExporter
 
     public class SecurityEntity
     {
-        public SecurityEntity(string id, string name)
+        public SecurityEntity(string id)
         {
             Id = id;
-            Name = name;
         }
 
         public string Id { get; }
-        public string Name { get; }
     }
 
     public class User : SecurityEntity
     {
-        public User(string id, string name, string fullName) : base(id, name)
+        public User(string id, string name, string fullName) : base(id)
         {
             FullName = fullName;
         }
