@@ -32,7 +32,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         public readonly string Url;
         readonly HcpNamespaceServer _server;
 
-        public TestNamespace(bool versioning = true, bool standard = true)
+        public TestNamespace(bool versioning = true)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -42,8 +42,6 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
             Directory.CreateDirectory(Root);
             _server = new HcpNamespaceServer(Root, port, "admin", "secret", versioning);
             _server.Start();
-            if (!standard)
-                return;
             Write("top.txt", "top");
             Write("docs/a.txt", "a-one", "a-two!!");
             Write("docs/.a.txt/annotations/invoice.xml", "<invoice><number>7</number><customer>Acme</customer><issued>2026-01-15</issued></invoice>");
