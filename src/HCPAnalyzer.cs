@@ -58,9 +58,15 @@ namespace Talnelio.Common.EcmHCPExporter
 
                 case PropertyType.Integer:
 
-                    // Integers are added unquoted and the operator is ignored, so a range or
-                    // comparison on an integer still becomes an exact match on index 0.
-                    fv += (filterValueProcessesValues.GetValue(0)).ToString();
+                    // Integers are added unquoted; ranges and comparisons are written as for dates.
+                    if (conditionOperator == ConditionOperator.InRange)
+                        fv += "[" + filterValueProcessesValues.GetValue(0) + " TO " + filterValueProcessesValues.GetValue(1) + "]";
+                    else if (conditionOperator == ConditionOperator.GreaterEquals)
+                        fv += "[" + filterValueProcessesValues.GetValue(0) + " TO * ]";
+                    else if (conditionOperator == ConditionOperator.LessEquals)
+                        fv += "[ * TO " + filterValueProcessesValues.GetValue(0) + " ]";
+                    else
+                        fv += (filterValueProcessesValues.GetValue(0)).ToString();
                     break;
 
                 case PropertyType.Text:
@@ -78,8 +84,8 @@ namespace Talnelio.Common.EcmHCPExporter
                     else if ((conditionOperator == ConditionOperator.StartsWith) ||
                              (conditionOperator == ConditionOperator.EndsWith))
                     {
-                        // StartsWith and EndsWith both become a trailing wildcard, e.g. ":abc*".
-                        fv += (string)filterValueProcessesValues.GetValue(0) + "*";
+                        // StartsWith becomes a trailing wildcard, e.g. ":abc*", and EndsWith a leading one, ":*abc".
+                        fv += conditionOperator == ConditionOperator.EndsWith ? "*" + (string)filterValueProcessesValues.GetValue(0) : (string)filterValueProcessesValues.GetValue(0) + "*";
                     }
                     else if ((conditionOperator == ConditionOperator.In) ||
                              (conditionOperator == ConditionOperator.NotIn))

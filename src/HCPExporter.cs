@@ -1051,8 +1051,9 @@ namespace Talnelio.Common.EcmHCPExporter
                 if (_psi.PausedSignaled)
                     WaitOne();
                 IRestResponse response = HCPRestAPI.GetMetaDataRequest(requestUrl, folder, basicQuery, queryToken.ToString());
-                // An empty response body leaves processQuery at its previous value, so an empty
-                // page after an "INCOMPLETE" page repeats the request with the same token.
+                // An empty response body or an empty page ends the paging, as the same token would
+                // only bring the same answer again.
+                processQuery = string.Empty;
                 if (response.Content != "")
                 {
                     JsonObject queryobject = SimpleJson.DeserializeObject<JsonObject>(response.Content)["queryResult"] as JsonObject;
@@ -1065,6 +1066,8 @@ namespace Talnelio.Common.EcmHCPExporter
                         queryToken = long.Parse(((JsonObject)jArray[jArray.Count - 1])["updateTime"].ToString());
                         queryToken++;
                     }
+                    else
+                        processQuery = string.Empty;
 
                 }
             }

@@ -86,11 +86,10 @@ namespace Talnelio.Common.EcmHCPExporter
                 HCPPermissions.PermissionChangeOwnership
             });
 
-            // ReadExRole is defined but not in this array, so anything iterating AllRoles never
-            // sees it.
             AllRoles = new Role[]{
                 NoneRole,
                 ReadRole,
+                ReadExRole,
                 WriteRole,
                 WriteExRole,
                 DeleteRole,                

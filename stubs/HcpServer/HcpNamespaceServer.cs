@@ -194,7 +194,7 @@ namespace HcpServer
 
         /// <summary>
         /// Runs a metadata query on the current versions of every object: the body's query text is a list of
-        /// +/- clauses of field:"value", field:value*, field:[a TO b] (* for an open end) and field:( ... ).
+        /// +/- clauses of field:"value", field:value*, field:*value, field:[a TO b] (* for an open end) and field:( ... ).
         /// </summary>
         string Query(string body)
         {
@@ -285,6 +285,8 @@ namespace HcpServer
                 string[] bounds = term.Trim('[', ']').Split(new[] { " TO " }, StringSplitOptions.None).Select(b => b.Trim()).ToArray();
                 return (bounds[0] == "*" || Compare(actual, bounds[0]) >= 0) && (bounds[1] == "*" || Compare(actual, bounds[1]) <= 0);
             }
+            if (term.StartsWith("*"))
+                return actual.EndsWith(term.TrimStart('*'), StringComparison.OrdinalIgnoreCase);
             if (!term.StartsWith("\"") && term.EndsWith("*"))
                 return actual.StartsWith(term.TrimEnd('*'), StringComparison.OrdinalIgnoreCase);
             return Compare(actual, text) == 0;

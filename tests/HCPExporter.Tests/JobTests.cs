@@ -116,6 +116,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
                 var entries = exporter.GetItemACL(b).Entries.ToDictionary(e => ((User)e.Entity).FullName, e => e.Mask);
                 Assert.Equal(roles.Single(r => r.Id == "write").Mask, entries["alice"]);
                 Assert.Equal(roles.Single(r => r.Id == "read").Mask, entries["bob"]);
+                Assert.Contains(roles, r => r.Id == "readex");
                 Assert.Equal("bob", ((User)exporter.GetEntityDetails("bob")).FullName);
                 Assert.Contains(exporter.GetPermissions(), p => p.Id == "changeOwnership");
             }
@@ -160,6 +161,9 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
                 var report = new AnalysisReport { FolderCount = 5 };
                 exporter.GetAnalysisReportWithFilter(exporter.GetRootFolders()[0], report, new[] { Filter("customer", ConditionOperator.Equals, "Acme") }, false);
                 Assert.Equal(new long[] { 0, 1, 7 }, new[] { report.FolderCount, report.ItemCountWithVersion, report.SizeWithVersion });
+                var ending = new AnalysisReport();
+                exporter.GetAnalysisReportWithFilter(exporter.GetRootFolders()[0], ending, new[] { Filter("Name", ConditionOperator.EndsWith, "p.txt") }, false);
+                Assert.Equal(new long[] { 1, 3 }, new[] { ending.ItemCountWithVersion, ending.SizeWithVersion });
             }
         }
 
@@ -169,9 +173,16 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
             string data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
             var exporter = new HCPExporter();
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Kolkata");
+            TimeZoneInfo.ClearCachedData();
             using (var panel = exporter.GetCustomOptionsPanels(null)[0])
             using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
             {
+            string localZone = TimeZoneInfo.Local.DisplayName, shownZone = panel.Controls.Find("comboBoxTimeZones", true).Single().Text;
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+            Assert.Equal(localZone, shownZone);
             string warning = null;
             timer.Tick += (sender, e) =>
             {
@@ -200,6 +211,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
             {
                 var again = (CustomOptions)panel.GetExportParams();
                 Assert.Equal(new object[] { "admin", "secret", true }, new object[] { again.Username, again.Password, again.RememberPassword });
+                Assert.Equal("secret", ((CustomOptions)exporter.GetCustomOptionsPanels(again)[0].GetExportParams()).Password);
             }
             Assert.False(Options.OptionExportOptionUseAutoPauseAndResume);
             Directory.Delete(data, true);

@@ -20,9 +20,9 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
             Assert.Equal(":[2011-03-05T14:07:00 TO * ]", query(PropertyType.DateTime, ConditionOperator.GreaterEquals, dates));
             Assert.Equal(":[ * TO 2011-03-05T14:07:00 ]", query(PropertyType.DateTime, ConditionOperator.LessEquals, dates));
             Assert.Equal(":\"2011-03-05T14:07:00\"", query(PropertyType.DateTime, ConditionOperator.Equals, dates));
-            Assert.Equal(":42", query(PropertyType.Integer, ConditionOperator.InRange, new object[] { 42, 50 }));
+            Assert.Equal(":[42 TO 50]", query(PropertyType.Integer, ConditionOperator.InRange, new object[] { 42, 50 }));
             Assert.Equal(":\"on\"", query(PropertyType.Boolean, ConditionOperator.Equals, new object[] { "on" }));
-            Assert.Equal(":rep*", query(PropertyType.Text, ConditionOperator.EndsWith, new object[] { "rep" }));
+            Assert.Equal(":*rep", query(PropertyType.Text, ConditionOperator.EndsWith, new object[] { "rep" }));
             Assert.Equal(":( +a +b)", query(PropertyType.String, ConditionOperator.NotIn, new object[] { "a", "b" }));
             Assert.Equal(":\"admin\"", query(PropertyType.User, ConditionOperator.NotEqual, new object[] { "admin" }));
             Assert.Equal(":( +x)", query(PropertyType.OMTEXT, ConditionOperator.In, new object[] { "x" }));

@@ -72,15 +72,13 @@ namespace Talnelio.Common.EcmHPCExporter
                     }
                     if (String.IsNullOrEmpty(outOptions.TimeZoneInfoId))
                     {
-                        // TimeZone.StandardName is a display name, not always a TimeZoneInfo id,
-                        // so FindSystemTimeZoneById may throw for it and end the load early.
-                        outOptions.TimeZoneInfoId = TimeZone.CurrentTimeZone.StandardName;
+                        outOptions.TimeZoneInfoId = TimeZoneInfo.Local.Id;
                     }
                     SetTimeZoneInfo(outOptions.TimeZoneInfoId);
                 }
                 else
                 {
-                    SetTimeZoneInfo(TimeZone.CurrentTimeZone.StandardName);
+                    SetTimeZoneInfo(TimeZoneInfo.Local.Id);
                 }
 
                 // The pause schedule lives in the shared Options store, not in CustomOptions, and
@@ -211,6 +209,8 @@ namespace Talnelio.Common.EcmHPCExporter
             }
 
             textBoxUsername.Text = opt.Username;
+
+            textBoxPassword.Text = opt.Password;
 
             textBoxNamespaceUrl.Text = opt.NamespaceUrl;
 
