@@ -362,13 +362,13 @@ namespace Talnelio.Common.EcmHCPExporter
             return acl;
         }
 
-        bool HasPermission(List<string> permisions, string permisionname)
+        bool HasPermission(List<string> permissions, string permissionName)
         {
-            foreach (var per in permisions)
+            foreach (var per in permissions)
             {
-                // Only the stored permission is lower-cased, so permisionname must be passed in
+                // Only the stored permission is lower-cased, so permissionName must be passed in
                 // lower case.
-                if (per.ToLower() == permisionname)
+                if (per.ToLower() == permissionName)
                     return true;
             }
             return false;
@@ -522,7 +522,7 @@ namespace Talnelio.Common.EcmHCPExporter
                     if (_customOptions.ExportVersions && HCPRestAPI.CheckServerVersion == true)
                     {
                         string restpath = parent.GetPropertyValue(HCPProperties.RestPath).ToString() + "/" + docentry.EntryUrl;
-                        HCPRestAPI.CheckNameSpaceVersing(docentry.EntryUrl, restpath, out errmsg);
+                        HCPRestAPI.CheckNameSpaceVersioning(docentry.EntryUrl, restpath, out errmsg);
                         // Versioning support is detected only by matching this exact error text;
                         // any other wording leaves ExportVersions on.
                         if (errmsg == "Versioning is disabled on this namespace")
@@ -533,9 +533,9 @@ namespace Talnelio.Common.EcmHCPExporter
                     }
                     if (_customOptions.ExportVersions)
                     {
-                        List<Item> docverions = GetDocumentVersions(parent, docentry.EntryUrl, filters, useORcondtion);
-                        if (docverions.Count > 0)
-                            items.AddRange(docverions);
+                        List<Item> docVersions = GetDocumentVersions(parent, docentry.EntryUrl, filters, useORcondtion);
+                        if (docVersions.Count > 0)
+                            items.AddRange(docVersions);
                     }
                     else
                     {

@@ -27,16 +27,16 @@ namespace Talnelio.Common.EcmHCPExporter
         #region Data Retrieval Methods
 
         /// <summary>
-        /// Builds a fresh RestClient per call against NameSpaceUrl; requestUlr is resolved relative
+        /// Builds a fresh RestClient per call against NameSpaceUrl; requestUrl is resolved relative
         /// to it.
         /// </summary>
-        private static IRestResponse GetRestRequest(string requestUlr)
+        private static IRestResponse GetRestRequest(string requestUrl)
         {
             try
             {
                 RestClient client = new RestClient(NameSpaceUrl);
 
-                RestRequest request = new RestRequest(requestUlr, Method.GET);
+                RestRequest request = new RestRequest(requestUrl, Method.GET);
                 // The redirect=false parameter is added to every GET, including downloads and
                 // listings.
                 Parameter redirect = new Parameter("redirect", "false", ParameterType.Cookie);
@@ -99,12 +99,12 @@ namespace Talnelio.Common.EcmHCPExporter
         /// Returns the body on 200 OK, an empty string when the server reports versioning as not
         /// accepted, and null on any other status, with errormsg set to the status description.
         /// </summary>
-        private static string Request(string requestUlr, out string errormsg)
+        private static string Request(string requestUrl, out string errormsg)
         {
             errormsg = string.Empty;
             try
             {
-                IRestResponse restresponse = GetRestRequest(requestUlr);
+                IRestResponse restresponse = GetRestRequest(requestUrl);
                 if (restresponse.StatusCode == HttpStatusCode.OK)
                 {
                     return restresponse.Content;
@@ -124,7 +124,7 @@ namespace Talnelio.Common.EcmHCPExporter
                         // empty reply.
                         return "";
                     }
-                    Log.WriteLine(LogLevel.Debug, "HCPRestAPI", "Error on performing API request for URL: " + requestUlr + " StatusCode: '" + restresponse.StatusCode.ToString() + "' Status Description: " + restresponse.StatusDescription);
+                    Log.WriteLine(LogLevel.Debug, "HCPRestAPI", "Error on performing API request for URL: " + requestUrl + " StatusCode: '" + restresponse.StatusCode.ToString() + "' Status Description: " + restresponse.StatusDescription);
 
                     errormsg = restresponse.StatusDescription;
                     return null;
@@ -167,7 +167,7 @@ namespace Talnelio.Common.EcmHCPExporter
         /// <summary>
         /// Check Over all namespace versioning
         /// </summary>
-        public static void CheckNameSpaceVersing(string docName, string docUrl, out string errormsg)
+        public static void CheckNameSpaceVersioning(string docName, string docUrl, out string errormsg)
         {
             try
             {
@@ -333,12 +333,12 @@ namespace Talnelio.Common.EcmHCPExporter
         /// Returns the raw body bytes on 200 OK, otherwise null with the status description in
         /// errormsg; the whole file is held in memory.
         /// </summary>
-        public static byte[] DownloadFile(string requestUlr, out string errormsg)
+        public static byte[] DownloadFile(string requestUrl, out string errormsg)
         {
             try
             {
                 errormsg = string.Empty;
-                IRestResponse restresponse = GetRestRequest(requestUlr);
+                IRestResponse restresponse = GetRestRequest(requestUrl);
                 if (restresponse.StatusCode == HttpStatusCode.OK)
                 {
                     return restresponse.RawBytes;

@@ -125,19 +125,19 @@ namespace Talnelio.Common.EcmHCPExporter
                 var httpstartposition = namespaceurl.IndexOf(@"//");
                 // This is the first dot anywhere in the string; if it sits before "//", the check
                 // below returns empty.
-                var domainnameseindposition = namespaceurl.IndexOf(@".");
+                var domainnameendposition = namespaceurl.IndexOf(@".");
 
                 if (httpstartposition == -1)
                     return string.Empty;
 
-                if (domainnameseindposition == -1)
+                if (domainnameendposition == -1)
                     return string.Empty;
 
                 int domainnamestartposition = httpstartposition + 2;
-                if (domainnamestartposition >= domainnameseindposition)
+                if (domainnamestartposition >= domainnameendposition)
                     return string.Empty;
 
-                var domainname = namespaceurl.Substring(domainnamestartposition, (domainnameseindposition - domainnamestartposition));
+                var domainname = namespaceurl.Substring(domainnamestartposition, (domainnameendposition - domainnamestartposition));
                 return (domainname.Substring(0, 1).ToUpper()) + (domainname.Substring(1).ToLower());
             }
             catch (Exception)
