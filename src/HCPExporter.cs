@@ -590,15 +590,13 @@ namespace Talnelio.Common.EcmHCPExporter
                 string custommetaAnotations = docEntry.Attributes["customMetadataAnnotations"];
                 XmlDocument custommeta = null;
                 string docname = docEntry.EntryName;
-                string docurlPath = url;
-                Folder Parent = parent;
 
                 if (hascustommeta)
                     custommeta = GetCustomMetaData(docname, custommetaAnotations, rest);
 
                 PropertySet prtySet = GetPropertySet(custommeta);
 
-                Document hcpdoc = new Document(Parent, docname, docurlPath, prtySet, "", version, null, false, false, DocumentType.MainDocument);
+                Document hcpdoc = new Document(parent, docname, url, prtySet, "", version, null, false, false, DocumentType.MainDocument);
                 try
                 {
                     hcpdoc.AddPropertyValue(HCPProperties.FolderPath, hcpdoc.Parent.GetPropertyValue(HCPProperties.FolderPath));
@@ -1086,7 +1084,6 @@ namespace Talnelio.Common.EcmHCPExporter
             // incremented, so ItemCountWithoutVersion gains zero.
             analysisReport.FolderCount = 0;
             analysisReport.SizeWithVersion += size;
-            analysisReport.SizeWithOutVersion = analysisReport.SizeWithOutVersion;
             analysisReport.ItemCountWithVersion += count;
             analysisReport.ItemCountWithoutVersion += itemCount;
         }

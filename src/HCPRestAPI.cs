@@ -113,7 +113,7 @@ namespace Talnelio.Common.EcmHCPExporter
                 {
                     // SingleOrDefault throws if the response carries more than one
                     // X-HCP-ErrorMessage header.
-                    Parameter parameter = restresponse.Headers.SingleOrDefault(s => ((Parameter)s).Name == "X-HCP-ErrorMessage");
+                    Parameter parameter = restresponse.Headers.SingleOrDefault(s => s.Name == "X-HCP-ErrorMessage");
                     if (parameter != null && parameter.Value != null && parameter.Value.ToString().Contains("Unacceptable parameter: version"))
                     {
                         errormsg = "Versioning is disabled on this namespace";
@@ -174,7 +174,7 @@ namespace Talnelio.Common.EcmHCPExporter
                 // Only the side effect matters here: a namespace without versioning makes Request
                 // set errormsg and clear CheckServerVersion; the response body is discarded.
                 docUrl = docUrl + "?version=list";
-                var response = Request(docUrl, out errormsg);
+                Request(docUrl, out errormsg);
 
             }
             catch (Exception)
@@ -196,7 +196,7 @@ namespace Talnelio.Common.EcmHCPExporter
                 if (response != null)
                 {
                     // The same listing holds folders and objects; only directory entries are kept.
-                    entryDetails = HCPUtils.GetEntryDetails(response).FindAll(s => ((APIResponseEntryDetail)s).EntryType == APIResponseEntryType.directory);
+                    entryDetails = HCPUtils.GetEntryDetails(response).FindAll(s => s.EntryType == APIResponseEntryType.directory);
                 }
                 else
                 {
@@ -227,7 +227,7 @@ namespace Talnelio.Common.EcmHCPExporter
                 {
                     // Keeps only object entries, dropping subdirectories and entries whose type
                     // did not parse.
-                    entryDetails = HCPUtils.GetEntryDetails(response).FindAll(s => ((APIResponseEntryDetail)s).EntryType == APIResponseEntryType.@object);
+                    entryDetails = HCPUtils.GetEntryDetails(response).FindAll(s => s.EntryType == APIResponseEntryType.@object);
                 }
                 else
                 {
@@ -261,7 +261,7 @@ namespace Talnelio.Common.EcmHCPExporter
                 {
                     // If versioning is disabled Request returns an empty string, which yields an
                     // empty list rather than a logged failure.
-                    entryDetails = HCPUtils.GetEntryDetails(response).FindAll(s => ((APIResponseEntryDetail)s).EntryType == APIResponseEntryType.@object);
+                    entryDetails = HCPUtils.GetEntryDetails(response).FindAll(s => s.EntryType == APIResponseEntryType.@object);
                 }
                 else
                 {
