@@ -27,7 +27,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job01_ConnectsWithTheCredentialsAndFailsWithAWrongPassword()
+        public void ConnectsWithTheCredentialsAndFailsWithAWrongPassword()
         {
             using (var ns = new TestNamespace())
             {
@@ -41,7 +41,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job02_BrowsesFromTheRootFolderDown()
+        public void BrowsesFromTheRootFolderDown()
         {
             using (var ns = new TestNamespace())
             {
@@ -56,7 +56,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job03_ListsEveryVersionOfEachDocumentWithItsMetadata()
+        public void ListsEveryVersionOfEachDocumentWithItsMetadata()
         {
             using (var ns = new TestNamespace())
             {
@@ -72,7 +72,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job04_ReadsCustomMetadataIntoTheConfiguredPropertySet()
+        public void ReadsCustomMetadataIntoTheConfiguredPropertySet()
         {
             using (var ns = new TestNamespace())
             {
@@ -87,7 +87,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job05_DownloadsTheCurrentContentOrAGivenVersion()
+        public void DownloadsTheCurrentContentOrAGivenVersion()
         {
             using (var ns = new TestNamespace())
             {
@@ -106,7 +106,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job06_GivesADocumentsAclAsRolesAndUsers()
+        public void GivesADocumentsAclAsRolesAndUsers()
         {
             using (var ns = new TestNamespace())
             {
@@ -123,7 +123,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job07_FiltersItemsOnTheFieldsIncludingCustomOnes()
+        public void FiltersItemsOnTheFieldsIncludingCustomOnes()
         {
             using (var ns = new TestNamespace())
             {
@@ -141,7 +141,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job08_AnalysesAFolderTreeForItemsAndSizes()
+        public void AnalysesAFolderTreeForItemsAndSizes()
         {
             using (var ns = new TestNamespace())
             {
@@ -153,7 +153,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job09_AnalysesWithFiltersThroughTheMetadataQuery()
+        public void AnalysesWithFiltersThroughTheMetadataQuery()
         {
             using (var ns = new TestNamespace())
             {
@@ -168,7 +168,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job10_OptionsScreenWarnsSavesWithAnEncryptedPasswordAndLoadsThemAgain()
+        public void OptionsScreenWarnsSavesWithAnEncryptedPasswordAndLoadsThemAgain()
         {
             string data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
@@ -225,7 +225,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job11_CarriesOptionsAsDataWithAndWithoutThePassword()
+        public void CarriesOptionsAsDataWithAndWithoutThePassword()
         {
             var parser = (ICustomOptionsParser)Activator.CreateInstance(typeof(HCPExporter).Assembly.GetTypes().Single(t => typeof(ICustomOptionsParser).IsAssignableFrom(t)));
             var node = new XmlDocument();
@@ -243,7 +243,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job12_PausesAndResumesARunningExport()
+        public void PausesAndResumesARunningExport()
         {
             using (var ns = new TestNamespace())
             {
@@ -264,7 +264,7 @@ namespace Talnelio.Common.EcmHCPExporter.Tests
         }
 
         [Fact]
-        public void Job13_NamesTheHcpAppWhileItsProcessRuns()
+        public void NamesTheHcpAppWhileItsProcessRuns()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             string program = Path.Combine(folder, "hcp.exe");
